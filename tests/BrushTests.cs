@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Configuration.DataModel;
 using FormatBrush;
@@ -25,6 +24,7 @@ namespace FormatBrush.Tests
     public abstract class BrushFixture
     {
         protected const string Ip = "127.0.0.1";
+        private static readonly string shippedFolder = ApplicationConstants.FormatBrushFolderPath;
         protected readonly List<(double Percent, bool Ok)> progress = new List<(double Percent, bool Ok)>();
         protected readonly VirtualScanner source;
 
@@ -32,7 +32,7 @@ namespace FormatBrush.Tests
         {
             VirtualScanner.All.Clear();
             XxControllerCabinetController.Instance.LastStateOps.Clear();
-            ApplicationConstants.FormatBrushFolderPath = Path.Combine(AppContext.BaseDirectory, "FormatBrush");
+            ApplicationConstants.FormatBrushFolderPath = shippedFolder;
             source = SourceCard.Create(Ip);
             SelectedEquipmentManager.Instance.SelectedEquipmentList = new List<AbstractEquipment> { source };
             Select(EquipmentConnectionMode.Libra);
