@@ -164,7 +164,11 @@ namespace FormatBrush
                     return false;
                 };
                 //deCodeAddr1、）	设置解码地址标志1为1
-                ScanBoardAccessor.SendScanBoardParameters.Instance.Accessor.SendBinData(GetBinPackage(new byte[] { 0x01 }, 0x10000C6U, 50), false, equipments, isBroadCast);
+                if (ScanBoardAccessor.SendScanBoardParameters.Instance.Accessor.SendBinData(GetBinPackage(new byte[] { 0x01 }, 0x10000C6U, 50), false, equipments, isBroadCast) != PackageResult.SUCCESS)
+                {
+                    Pencent?.Invoke(101, false);
+                    return false;
+                };
             }
             catch (ReadWriteException ex)
             {
@@ -518,6 +522,13 @@ namespace FormatBrush
         {
             Common.Log.LogHelper.WriteLog(new Common.Log.MsgInfo() { Caption = "BrushV3.ReadData Start", ErrLevel = ErrLevel.Info });
             var configsPkg = ReadConfigFile();
+            if (configsPkg.ConfigPkg == null)
+            {
+                Pencent?.Invoke(100, false);
+                ThreadNewUtils.Delay(100, 20);
+                Pencent?.Invoke(101, false);
+                return null;
+            }
             double percent = 0;
             double step = 100d / (configsPkg.ConfigPkg.Count + 2);
             PackageReadResult result = new PackageReadResult { State = PackageResult.ERR_READ_FAILED };
@@ -677,9 +688,6 @@ namespace FormatBrush
                                 else
                                 {
                                     stm32Pkg1.DataThree = result.Data;
-                                    Pencent?.Invoke(100, true);
-                                    ThreadNewUtils.Delay(100, 20);
-                                    Pencent?.Invoke(101,  true);
                                     var stm32Pkg1StarPkg = new PackageRequestV3() { Length = 2, ScanboardAddr = 0x3000780 };
                                     result = ScanBoardAccessor.SendScanBoardParameters.Instance.Accessor.ReadData(stm32Pkg1StarPkg, equipment: equipment, timeout: 30000);
                                     if (result.State != PackageResult.SUCCESS)
@@ -745,6 +753,9 @@ namespace FormatBrush
                                         }
                                         r.AddRange(configsPkg.ConfigPkg);
                                         r.AddRange(configsPkg.ScaningPkg);
+                                        Pencent?.Invoke(100, true);
+                                        ThreadNewUtils.Delay(100, 20);
+                                        Pencent?.Invoke(101,  true);
 
                                         return r;
                                     }
@@ -828,8 +839,8 @@ namespace FormatBrush
             {
                 // Each line has the address and length in hex, separated by tabs. A line with more
                 // columns is a command, and it adds sleep, timeout and after-timeout in decimal
-                // plus space-separated hex data bytes. Any parse or file error is swallowed, and
-                // the lists read up to that point are returned, possibly empty.
+                // plus space-separated hex data bytes. Any parse or file error is logged, and both
+                // lists are returned as null.
                 string[] list = System.IO.File.ReadAllLines(fileName);
                 for (int i = 0; i < list.Length; i++)
                 {
@@ -859,8 +870,10 @@ namespace FormatBrush
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.WriteLog(new MsgInfo { Caption = "BrushV3.ReadConfigFile Fail", ErrLevel = ErrLevel.Error, Content = ex.Message });
+                return (null, null);
             }
             return (configpkg, scaningpkg);
         }

@@ -104,6 +104,13 @@ namespace FormatBrush.Tests
         [Fact]
         public void ReadDataFailsOnTheFirstFailedRead()
         {
+            // Without V3.txt there is nothing to clone the parameters from.
+            string shipped = ApplicationConstants.FormatBrushFolderPath;
+            ApplicationConstants.FormatBrushFolderPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Assert.Null(Brush.ReadData(source, Report));
+            Assert.Equal(new[] { (100d, false), (101d, false) }, progress);
+            ApplicationConstants.FormatBrushFolderPath = shipped;
+
             source.Blocks.Remove(0x19000000);
 
             Assert.Null(Brush.ReadData(source, Report));
