@@ -664,7 +664,7 @@ namespace FormatBrush
                             result = ScanBoardAccessor.SendScanBoardParameters.Instance.Accessor.ReadData(fgaStarPkg, equipment: equipment, timeout: 30000);
                             if (result.State != PackageResult.SUCCESS)
                             {
-                                LogHelper.WriteLog(new MsgInfo { Caption = "BrushV3.ReadData Fail Mcu", ErrLevel = ErrLevel.Error, Content = 419430400.ToString("X") });
+                                LogHelper.WriteLog(new MsgInfo { Caption = "BrushV3.ReadData Fail Mcu", ErrLevel = ErrLevel.Error, Content = fgaStarPkg.ScanboardAddr.ToString("X") });
                                 Pencent?.Invoke(100, false);
                                 ThreadNewUtils.Delay(100, 20);
                                 Pencent?.Invoke(101, false);
