@@ -426,8 +426,7 @@ namespace FormatBrush
                     break;
                 }
             }
-            bool result = isExist;
-            return result;
+            return isExist;
         }
 
         /// <summary>
@@ -462,20 +461,20 @@ namespace FormatBrush
                 {
                     DateFreshen = acnDate.DataThree[334] == 0X05;
                 }
-                foreach (IPackage item in packages)
+                foreach (PackageRequestV3 item in packages)
                 {
-                    if (((PackageRequestV3)item).ScanBoardIndex == 0x010000A8 && screenFreshen == false)
+                    if (item.ScanBoardIndex == 0x010000A8 && screenFreshen == false)
                     {
                         continue;
                     }
-                    if (((PackageRequestV3)item).ScanBoardIndex == 0x2E && DateFreshen == false)
+                    if (item.ScanBoardIndex == 0x2E && DateFreshen == false)
                     {
                         continue;
                     }
-                    if (((PackageRequestV3)item).ScanboardAddr == 0x2000000)
+                    if (item.ScanboardAddr == 0x2000000)
                     {
-                        ((PackageRequestV3)item).DataThree[256] = 0x0F;
-                        ((PackageRequestV3)item).DataThree[258] = 0x0F;
+                        item.DataThree[256] = 0x0F;
+                        item.DataThree[258] = 0x0F;
                     }
 
                     result = ScanBoardAccessor.SendScanBoardParameters.Instance.Accessor.SendData(item, false, equipments, isBroadCast, 30000, false);
@@ -555,9 +554,9 @@ namespace FormatBrush
                 return null;
             }
 
-            foreach (IPackage item in configsPkg.ConfigPkg)
+            foreach (PackageRequestV3 item in configsPkg.ConfigPkg)
             {
-                if (!a10m && ((PackageRequestV3)item).ScanboardAddr == 0X2000800)
+                if (!a10m && item.ScanboardAddr == 0X2000800)
                 {
                     continue;
                 }
@@ -566,20 +565,19 @@ namespace FormatBrush
                 // null, so callers must check for null before iterating.
                 if (result.State == PackageResult.SUCCESS && result.Data.Length != 0)
                 {
-                    PackageRequestV3 pkg = item as PackageRequestV3;
-                    pkg.DataThree = result.Data;
+                    item.DataThree = result.Data;
 
-                    if (pkg.ScanboardAddr == 0x2000000)
+                    if (item.ScanboardAddr == 0x2000000)
                     {
                         // Once the 0x2000000 block has arrived, the lengths of later blocks in the
                         // same list are derived from it. That only works if it comes before them
                         // in V3.txt, because the loop reads the entries in file order.
-                        CalcPkgLength(pkg.DataThree, configsPkg.ConfigPkg);
+                        CalcPkgLength(item.DataThree, configsPkg.ConfigPkg);
                     }
                 }
                 else
                 {
-                    LogHelper.WriteLog(new MsgInfo { Caption = "BrushV3.ReadData Fail", ErrLevel = ErrLevel.Error, Content = ((PackageRequestV3)item).ScanboardAddr.ToString("X") });
+                    LogHelper.WriteLog(new MsgInfo { Caption = "BrushV3.ReadData Fail", ErrLevel = ErrLevel.Error, Content = item.ScanboardAddr.ToString("X") });
                     Pencent?.Invoke(100, false);
                     ThreadNewUtils.Delay(100, 20);
                     Pencent?.Invoke(101, false);
@@ -790,7 +788,7 @@ namespace FormatBrush
                 {
                     // The length is a 16-bit little-endian count in bytes 29..30, counted in
                     // 2-byte units. For example, 0x0200 gives 1024.
-                    p.Length = (int)(data[29] | data[30] << 8) * 2;
+                    p.Length = (data[29] | data[30] << 8) * 2;
                 }
                 if (p.ScanboardAddr == 0x3004000)
                 {
@@ -824,7 +822,7 @@ namespace FormatBrush
                     var dataStart = data[23] | data[24] << 8;
                     var eChip = data[25] | data[26] << 8;
                     p.Length = dataStart * eChip * 4;
-                    p.SleepTime = (int)((dataStart * eChip * 16 / 65535 * 380) + (int)(dataStart * eChip * 16 / 255 * 0.3)) / 4;
+                    p.SleepTime = ((dataStart * eChip * 16 / 65535 * 380) + (int)(dataStart * eChip * 16 / 255 * 0.3)) / 4;
                 }
             }
         }
