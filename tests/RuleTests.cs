@@ -13,7 +13,7 @@ using Xunit;
 namespace FormatBrush.Tests
 {
     /// <summary>
-    /// The rules and error paths that the jobs rest on, with short package lists.
+    /// The rules and error paths that reading and writing rest on, with short package lists.
     /// </summary>
     public class RuleTests : BrushFixture
     {
